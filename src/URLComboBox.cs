@@ -221,7 +221,7 @@ namespace Windows_Forms
 		public int cbSize;
 		public Rect rcItem;
 		public Rect rcButton;
-		public IntPtr stateButton;
+		public int stateButton;
 		public IntPtr hwndCombo;
 		public IntPtr hwndEdit;
 		public IntPtr hwndList;
