@@ -53,8 +53,9 @@ namespace Windows_Forms
 
 		private void MRUFill()
 		{
-			// The registry is not touched in the designer.
-			if(DesignMode) return;
+			// The registry is not touched in the designer, and a recreated handle keeps the
+			// items that were loaded already.
+			if(DesignMode || RecreatingHandle) return;
 
 			RegistryKey baseKey = null;
 			try
@@ -140,9 +141,11 @@ namespace Windows_Forms
 				try
 				{
 					baseKey = GetMRUKey(true);
-					// The name comes from Items.Count after the Add, so with url1 to url3 loaded
-					// the new text is stored as url4.
-					if(baseKey != null) baseKey.SetValue(string.Format("url{0}", Items.Count), Text);
+					// The text is stored under the first missing name, where loading stops, so with
+					// url1 to url3 in the key the new text is stored as url4.
+					int count = 1;
+					while(baseKey != null && baseKey.GetValue(string.Format("url{0}", count)) != null) count++;
+					if(baseKey != null) baseKey.SetValue(string.Format("url{0}", count), Text);
 				}
 				catch(Exception ex)
 				{

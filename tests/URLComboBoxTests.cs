@@ -75,21 +75,27 @@ public class URLComboBoxTests : IDisposable
 	{
 		URLComboBox box = new URLComboBox { MRUKey = Key(Registry.CurrentUser, "load", "url1", "url2", "url4") };
 		string shell;
-		using(Show(box, out shell)) Assert.Equal(new object[] { "http://url1/", "http://url2/" }, box.Items.Cast<object>());
+		using(Form form = Show(box, out shell))
+		{
+			// A recreated handle does not load the list again.
+			form.ShowInTaskbar = false;
+			Assert.Equal(new object[] { "http://url1/", "http://url2/" }, box.Items.Cast<object>());
+		}
 	}
 
 	[Fact]
 	public void ValidatedStoresNewTextOnlyOnce()
 	{
 		string key = Key(Registry.CurrentUser, "remember", "url1", "url2"), shell;
-		URLComboBox box = new URLComboBox { MRUKey = key };
+		// An item of the list's own is not counted in the stored names.
+		URLComboBox box = new URLComboBox { MRUKey = key, Items = { "http://other/" } };
 		using(Form form = Show(box, out shell))
 			foreach(string text in new[] { "http://new/", "http://url1/", "http://new/", "" })
 			{
 				box.Text = text;
 				form.ValidateChildren();
 			}
-		Assert.Equal(3, box.Items.Count);
+		Assert.Equal(4, box.Items.Count);
 		Assert.Equal(new[] { "url1=http://url1/", "url2=http://url2/", "url3=http://new/" }, Values(key));
 	}
 
