@@ -63,15 +63,15 @@ namespace Windows_Forms
 				int count = 1;
 				string keyFormat = "url{0}";
 				object defaultValue = string.Empty;
-				object e;
+				object url;
 				baseKey = GetMRUKey(false);
 				if(baseKey != null)
 				{
 					// GetValue hands back the default object itself when a name is missing, so
 					// reading stops at the first gap in url1, url2, and so on.
-					while((e = baseKey.GetValue(string.Format(keyFormat, count), defaultValue)) != defaultValue)
+					while((url = baseKey.GetValue(string.Format(keyFormat, count), defaultValue)) != defaultValue)
 					{
-						Items.Add(e);
+						Items.Add(url);
 						count++;
 					}
 				}
